@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Finkit.ManicTime.Client.Views.DayView;
+using Finkit.ManicTime.Common.Servers.Repositories;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Calendars;
+using Finkit.ManicTime.Plugins.Folders;
+using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Plugins.Helpers;
+using Finkit.ManicTime.Plugins.Time;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Client;
+
+namespace ClientPlugins.Timelines.ExchangeCalendar
+{
+    public class ExchangeCalendarDayViewLoader : IDayViewLoader
+    {
+        private readonly ITimelineEntityFactory _timelineEntityFactory;
+        private readonly Office365Credentials _credentials;
+        private readonly Office365CalendarService _office365CalenderService;
+        private readonly IPE _iIpe;
+        private readonly GlobalAppSettings _globalAppSettings;
+
+        public ExchangeCalendarDayViewLoader(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials,
+            Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings)
+        {
+            _timelineEntityFactory = timelineEntityFactory;
+            _credentials = credentials;
+            _office365CalenderService = office365CalenderService;
+            _iIpe = iIpe;
+            _globalAppSettings = globalAppSettings;
+        }
+
+        public void BeginLoad(
+            Dictionary<Timeline, object> timelinesWithTimestamps,
+            DateTime fromLocalTime,
+            DateTime toLocalTime,
+            Action<Dictionary<Timeline, DayViewLoadResult>, Exception> onLoadComplete)
+        {
+            ThreadHelper.QueueUserWorkItem(() =>
+            {
+                var start = new Day(fromLocalTime).Start;
+                var end = new Day(toLocalTime).End;
+
+                var timelines = timelinesWithTimestamps.Keys;
+
+                try
+                {
+                    foreach (var timeline in timelines)
+                    {
+                        var activities = _office365CalenderService.GetActivities(timeline, start, end, null, trailing: 0);
+                        var loadResult = new DayViewLoadResult(activities.ToArray(), new Folder[0], null);
+                        var dayViewLoadResultDictionary = timelines.ToDictionary(a => a, a => (DayViewLoadResult)null);
+                        dayViewLoadResultDictionary[timeline] = loadResult;
+                        onLoadComplete(dayViewLoadResultDictionary, null);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    var dayViewLoadResultDictionary = timelines.ToDictionary(a => a, a => (DayViewLoadResult)null);
+                    onLoadComplete(dayViewLoadResultDictionary, ex);
+                }
+            });
+        }
+    }
+}

@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using System.Linq;
+using Oblatix.ManicTime.Client.Plugins;
+using Oblatix.ManicTime.Common;
+using Oblatix.ManicTime.Plugins;
+using Oblatix.ManicTime.Plugins.Activities;
+using Oblatix.ManicTime.Plugins.Groups;
+using Oblatix.ManicTime.Plugins.Timelines;
+using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.DayStartShifting;
+using Oblatix.ManicTime.Shared.Time;
+
+namespace ClientPlugins.Timelines.GoogleCalendar
+{
+	public class GoogleCalendarActivityFetcher : IActivityFetcher
+	{
+		private readonly ITimelineEntityFactory _timelineEntityFactory;
+
+		private readonly GoogleCalendarImporter _googleCalendarImporter;
+
+		private readonly GlobalAppSettings _globalAppSettings;
+
+		public GoogleCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory, GoogleCalendarImporter googleCalendarImporter, GlobalAppSettings globalAppSettings)
+		{
+			_timelineEntityFactory = timelineEntityFactory;
+			_googleCalendarImporter = googleCalendarImporter;
+			_globalAppSettings = globalAppSettings;
+		}
+
+		public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string? query, bool matchAdditionalData)
+		{
+			DayStartShift dayStartShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
+			for (int i = endDate; i >= startDate; i--)
+			{
+				Activity[] array = _googleCalendarImporter.GetEvents(((GoogleCalendarTimeline)timeline).TimelineKey, () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline), ((GoogleCalendarTimeline)timeline).CalendarsToShow, WindowsDayStartShiftHelper.AsStartDateTime(i, dayStartShift), WindowsDayStartShiftHelper.AsStartDateTime(i + 1, dayStartShift));
+				foreach (Activity item in array.OrderByDescending((Activity a) => a.EndTime))
+				{
+					yield return item;
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,11 @@
+namespace ClientPlugins.Timelines.OutlookCalendar
+{
+
+
+    public class OutlookCalendar
+    {
+        public string Name { get; set; }
+        public int Color { get; set; }
+        public string OutlookCalendarId { get; set; }
+    }
+}

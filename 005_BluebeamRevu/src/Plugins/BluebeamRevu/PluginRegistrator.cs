@@ -1,0 +1,10 @@
+using Finkit.ManicTime.Shared.Plugins;
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+
+namespace Plugins.BluebeamRevu;
+
+[Plugin]
+public class PluginRegistrator
+{
+    public PluginRegistrator(IServiceRegistry serviceRegistry) => serviceRegistry.RegisterInstance<IDocumentRetreiver>(new BluebeamRevuRetriever());
+}
