@@ -19,6 +19,18 @@ public class MsProjectRetriever : DocumentRetreiverBase
         string.Equals(application.ProcessName, "WinProj", StringComparison.OrdinalIgnoreCase);
 #pragma warning restore CS0618 // Type or member is obsolete
 
+    protected override DocumentInfo GetDocumentInfo(ApplicationInfo application)
+    {
+        try
+        {
+            return _documentCache[application.WindowTitle] = GetInternal();
+        }
+        catch (COMException e) when ((uint)e.ErrorCode == RpcServerCallRetryLater)
+        {
+            return _documentCache.GetValueOrDefault(application.WindowTitle);
+        }
+    }
+
     private DocumentInfo GetInternal()
     {
         DocumentInfo? info = null;

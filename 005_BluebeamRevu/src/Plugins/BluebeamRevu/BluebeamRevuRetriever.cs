@@ -3,7 +3,6 @@ using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.Helpers;
 using Finkit.ManicTime.Shared.Logging;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
-using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking.DocumentRetreiverAttributes;
 using ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTracking.Handlers.DocumentTracking;
 
 namespace Plugins.BluebeamRevu;
