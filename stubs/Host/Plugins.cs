@@ -12,6 +12,9 @@ namespace Finkit.ManicTime.Shared.Plugins
     public interface IServiceRegistry
     {
         void RegisterInstance<T>(T instance);
+
+        /// <summary>Registers T as one instance, built with its dependencies when first asked for.</summary>
+        void RegisterInstance<T>();
     }
 
     /// <summary>The host's container: registered instances, constructor injection, everything else built.</summary>
@@ -28,6 +31,8 @@ namespace Finkit.ManicTime.Shared.Plugins
 
         public void RegisterInstance<T>(T instance) => Register(typeof(T), instance);
 
+        public void RegisterInstance<T>() => Register(typeof(T), new Lazy<object>(() => Build(typeof(T))));
+
         public void Register(Type type, object instance)
         {
             if (!_instances.TryGetValue(type, out var list))
@@ -38,30 +43,47 @@ namespace Finkit.ManicTime.Shared.Plugins
         public T GetInstance<T>() => (T)Resolve(typeof(T));
 
         public IEnumerable<T> GetAllInstances<T>() =>
-            _instances.GetValueOrDefault(typeof(T))?.Cast<T>() ?? Enumerable.Empty<T>();
+            _instances.GetValueOrDefault(typeof(T))?.Select(Unwrap).Cast<T>() ?? Enumerable.Empty<T>();
 
         public T Build<T>() => (T)Build(typeof(T));
 
         public object Resolve(Type type)
         {
             if (_instances.TryGetValue(type, out var list))
-                return list[^1];
+                return Unwrap(list[^1]);
             return Build(type);
         }
+
+        private bool CanResolve(Type type) =>
+            _instances.ContainsKey(type) || (type.IsClass && !type.IsAbstract && type != typeof(string) && !type.IsArray);
+
+        private static object Unwrap(object registered) => registered is Lazy<object> lazy ? lazy.Value : registered;
 
         public object Build(Type type)
         {
             if (type.IsAbstract || type.IsInterface)
                 throw new InvalidOperationException($"Nothing is registered for {type.FullName}.");
-            var constructor = type.GetConstructors().OrderByDescending(c => c.GetParameters().Length).First();
+            var constructor = type.GetConstructors()
+                                  .Where(c => c.GetParameters().All(p => CanResolve(p.ParameterType)))
+                                  .OrderByDescending(c => c.GetParameters().Length)
+                                  .FirstOrDefault()
+                              ?? throw new InvalidOperationException($"{type.FullName} has no constructor that can be served.");
             return constructor.Invoke(constructor.GetParameters().Select(p => Resolve(p.ParameterType)).ToArray());
         }
 
-        /// <summary>Constructs every [Plugin] class of the given assemblies, as the host does at start.</summary>
-        public List<object> StartPlugins(IEnumerable<Assembly> assemblies) =>
+        /// <summary>
+        /// Constructs every [Plugin] class of the given assemblies, as the host does at start, each
+        /// with its own context whose content folder is named after its assembly.
+        /// </summary>
+        public List<object> StartPlugins(IEnumerable<Assembly> assemblies, string contentRoot) =>
             assemblies.SelectMany(LoadableTypes)
                       .Where(t => t.GetCustomAttribute<PluginAttribute>() != null)
-                      .Select(Build)
+                      .Select(t =>
+                      {
+                          var name = t.Assembly.GetName().Name;
+                          RegisterInstance(new Finkit.ManicTime.Plugins.PluginContext { Spec = name, ContentDir = System.IO.Path.Combine(contentRoot, name) });
+                          return Build(t);
+                      })
                       .ToList();
 
         private static IEnumerable<Type> LoadableTypes(Assembly assembly)

@@ -7,9 +7,9 @@ using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Calendars;
 using Finkit.ManicTime.Plugins.Groups;
-using Finkit.ManicTime.Plugins.Helpers;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.Time;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {
@@ -38,12 +38,17 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             string query,
             bool matchAdditionalData)
         {
-            var activities = _office365CalenderService.GetActivities(timeline, startDate, endDate, null, 0);
+            var exchangeTimeline = (ExchangeCalendarTimeline)timeline;
+            if (exchangeTimeline.AccessToken != null)
+                _credentials.SetGlobalCredentialsFromTimelineOptions(exchangeTimeline);
+            var dayStartShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
+            var activities = ExchangeCalendarImporter.GetEvents(exchangeTimeline,
+                () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline),
+                startDate.AsStartDateTime(dayStartShift), (endDate + 1).AsStartDateTime(dayStartShift),
+                _office365CalenderService, password => password, dayStartShift);
             var sortedActivities = activities.OrderBy(activity => activity.EndTime);
 
             var workItemGroup = (timeline.Groups.Count > 0) ? timeline.Groups[0] : _timelineEntityFactory.Create<Group>(timeline);
-
-            var categoryName = (_office365CalenderService.Category != null) ? _office365CalenderService.Category.Name : null;
 
             foreach (var activity in sortedActivities)
             {
@@ -52,29 +57,25 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 eventActivity.StartTime = activity.StartTime;
                 eventActivity.EndTime = activity.EndTime;
                 eventActivity.Duration = activity.EndTime - activity.StartTime;
-                eventActivity.Title = activity.Title ?? String.Empty;
-                eventActivity.Tooltip = activity.Tooltip;
+                eventActivity.Title = activity.DisplayName ?? String.Empty;
+                eventActivity.Tooltip = activity.AdditionalData;
                 eventActivity.Group = workItemGroup;
-                eventActivity.DataKey = activity.Key;
+                eventActivity.DataKey = activity.SourceId;
 
-                eventActivity.StringValues.Add(CalendarRecord.SubjectField, activity.Title ?? String.Empty, true);
-                eventActivity.StringValues.Add(CalendarRecord.AttendeesField, activity.Attendees, true);
-                eventActivity.StringValues.Add(CalendarRecord.CalendarNameField, activity.Category, true);
+                eventActivity.StringValues.Add(CalendarRecord.SubjectField, activity.DisplayName ?? String.Empty, true);
+                eventActivity.StringValues.Add(CalendarRecord.CalendarNameField, activity.Group.DisplayName, true);
 
-                eventActivity.Categories.Add(categoryName ?? timeline.Name, true);
+                eventActivity.Categories.Add(timeline.Name, true);
 
                 if (eventActivity.EndTime > eventActivity.StartTime)
                 {
-                    eventActivity.StringValues.Add(CalendarRecord.CalendarItemUrlField, activity.OneNoteAppLink, false);
-                    eventActivity.StringValues.Add(CalendarRecord.IsUserAgentField, activity.IsUserAgent.ToString(), false);
-
                     yield return eventActivity;
                 }
                 else
                 {
                     yield return _iIpe.Create((ActivityTimelineBase)timeline, activity.StartTime, activity.StartTime.AddSeconds(1),
-                        title: activity.Title + " (Effective Past)",
-                        stringValues: new []{("DataKey", activity.Key)});
+                        title: activity.DisplayName + " (Effective Past)",
+                        stringValues: new []{("DataKey", activity.SourceId)});
                 }
             }
         }

@@ -8,7 +8,6 @@ using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Calendars;
 using Finkit.ManicTime.Plugins.Folders;
 using Finkit.ManicTime.Plugins.Groups;
-using Finkit.ManicTime.Plugins.Helpers;
 using Finkit.ManicTime.Plugins.Time;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
@@ -52,7 +51,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 {
                     foreach (var timeline in timelines)
                     {
-                        var activities = _office365CalenderService.GetActivities(timeline, start, end, null, trailing: 0);
+                        var exchangeTimeline = (ExchangeCalendarTimeline)timeline;
+                        if (exchangeTimeline.AccessToken != null)
+                            _credentials.SetGlobalCredentialsFromTimelineOptions(exchangeTimeline);
+                        var activities = ExchangeCalendarImporter.GetEvents(exchangeTimeline,
+                            () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline),
+                            start, end, _office365CalenderService, password => password, _globalAppSettings.GetSnapshot().GetDayStartShift());
                         var loadResult = new DayViewLoadResult(activities.ToArray(), new Folder[0], null);
                         var dayViewLoadResultDictionary = timelines.ToDictionary(a => a, a => (DayViewLoadResult)null);
                         dayViewLoadResultDictionary[timeline] = loadResult;

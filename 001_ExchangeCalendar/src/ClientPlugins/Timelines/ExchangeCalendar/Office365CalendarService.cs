@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
-using ClientPlugins.Timelines.ExchangeCalendar.Providers;
 using Finkit.ManicTime.Client.Timelines.Messaging;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.Helpers;

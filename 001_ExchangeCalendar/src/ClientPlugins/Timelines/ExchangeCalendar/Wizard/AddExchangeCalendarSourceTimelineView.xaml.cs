@@ -1,5 +1,5 @@
 using System.Windows;
-using Oblatix.ManicTime.Client.Main.Views;
+using Finkit.ManicTime.Client.Main.Views;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard;
 

@@ -1,23 +1,21 @@
-using Oblatix.ManicTime.Client.Main;
-using Oblatix.ManicTime.Client.Main.Views;
-using Oblatix.ManicTime.Client.Views;
-using Oblatix.ManicTime.Common;
-using Oblatix.ManicTime.Common.Core;
-using Oblatix.ManicTime.Common.Localization;
-using Oblatix.ManicTime.Common.Servers.Repositories;
-using Oblatix.ManicTime.Plugins;
-using Oblatix.ManicTime.Shared;
-using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.Helpers;
-using Oblatix.ManicTime.Shared.Logging;
+using Finkit.ManicTime.Client.Main;
+using Finkit.ManicTime.Client.Main.Views;
+using Finkit.ManicTime.Client.Views;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Common.Core;
+using Finkit.ManicTime.Common.Localization;
+using Finkit.ManicTime.Common.Servers.Repositories;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.Logging;
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Security.Cryptography;
-using Oblatix.ManicTime.Client.Timelines.Settings;
-using GroupOptions = Oblatix.ManicTime.Client.Timelines.Settings.Options.GroupOptions;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard;
 
