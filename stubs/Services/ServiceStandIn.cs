@@ -22,7 +22,7 @@ public sealed class ServiceStandIn : IDisposable
     {
         _data = JsonNode.Parse(File.ReadAllText(dataFile))!.AsObject();
         using var key = RSA.Create(2048);
-        var request = new CertificateRequest("CN=Loopback service stand-in CA", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        var request = new CertificateRequest($"CN={AuthorityName} {Guid.NewGuid():N}", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
         request.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
         request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.KeyCertSign, true));
         Authority = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1));
@@ -30,6 +30,8 @@ public sealed class ServiceStandIn : IDisposable
         _listener.Start();
         _ = AcceptLoop();
     }
+
+    private const string AuthorityName = "Loopback service stand-in CA";
 
     public X509Certificate2 Authority { get; }
 
@@ -40,6 +42,8 @@ public sealed class ServiceStandIn : IDisposable
     {
         using var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
         store.Open(OpenFlags.ReadWrite);
+        foreach (var earlier in store.Certificates.Where(c => c.Subject.StartsWith("CN=" + AuthorityName)))
+            store.Remove(earlier);
         store.Add(X509CertificateLoader.LoadCertificate(Authority.RawData));
         HttpClient.DefaultProxy = new WebProxy(ProxyUri);
     }
