@@ -18,7 +18,7 @@ namespace Example;
 /// <summary>Does the host's part: builds the stand-in host and starts the plug-ins of the referenced parts.</summary>
 public class ExampleHost
 {
-    public static readonly string[] Parts = { "PluginsAcrobat", "BluebeamRevu", "Plugins", "ExchangeCalendar" };
+    public static readonly string[] Parts = { "PluginsAcrobat", "BluebeamRevu", "Plugins", "ExchangeCalendar", "GoogleCalendar" };
 
     public ServiceContainer Container { get; } = new();
     public TimelineTypeRegistry Timelines { get; } = new();

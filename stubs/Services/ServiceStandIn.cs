@@ -142,6 +142,12 @@ public sealed class ServiceStandIn : IDisposable
     {
         if (request.Host == "outlook.office365.com" && request.Uri.AbsolutePath == "/api/v1.0/me/calendarview")
             return Office365CalendarView(request);
+        if (request.Host == "oauth2.googleapis.com" && request.Uri.AbsolutePath == "/token")
+            return GoogleToken(request);
+        if (request.Host == "www.googleapis.com" && request.Uri.AbsolutePath.StartsWith("/calendar/v3/"))
+            return request.Bearer == (string)_data["google"]!["accessToken"]!
+                ? GoogleCalendar(request.Uri.AbsolutePath["/calendar/v3/".Length..].Split('/').Select(Uri.UnescapeDataString).ToArray(), request)
+                : Error(HttpStatusCode.Unauthorized, 401, "Invalid Credentials");
         return Error(HttpStatusCode.NotFound, "NotFound", $"The stand-in does not serve {request.Method} {request.Uri}.");
     }
 
@@ -161,10 +167,58 @@ public sealed class ServiceStandIn : IDisposable
         static DateTime Time(JsonNode? node) => DateTime.Parse((string)node!["dateTime"]!);
     }
 
+    /// <summary>A refresh token of the data file gets its access token.</summary>
+    private (HttpStatusCode, string) GoogleToken(Request request)
+    {
+        var google = _data["google"]!;
+        var form = System.Web.HttpUtility.ParseQueryString(request.Body);
+        if (form["grant_type"] != "refresh_token" || form["refresh_token"] != (string)google["refreshToken"]!)
+            return (HttpStatusCode.BadRequest, new JsonObject { ["error"] = "invalid_grant", ["error_description"] = "Bad Request" }.ToJsonString());
+        return (HttpStatusCode.OK, new JsonObject
+        {
+            ["access_token"] = (string)google["accessToken"]!,
+            ["expires_in"] = 3600,
+            ["token_type"] = "Bearer"
+        }.ToJsonString());
+    }
+
+    /// <summary>The colour palette, the calendar list, and a calendar's events that overlap timeMin..timeMax.</summary>
+    private (HttpStatusCode, string) GoogleCalendar(string[] path, Request request)
+    {
+        var google = _data["google"]!;
+        var calendars = google["calendars"]!.AsArray();
+        switch (path)
+        {
+            case ["colors"]:
+                return (HttpStatusCode.OK, new JsonObject { ["kind"] = "calendar#colors", ["calendar"] = google["colors"]!.DeepClone(), ["event"] = new JsonObject() }.ToJsonString());
+            case ["users", "me", "calendarList"]:
+                var items = calendars.Select(c =>
+                {
+                    var entry = c!.DeepClone().AsObject();
+                    entry.Remove("events");
+                    return (JsonNode)entry;
+                });
+                return (HttpStatusCode.OK, new JsonObject { ["kind"] = "calendar#calendarList", ["items"] = new JsonArray(items.ToArray()) }.ToJsonString());
+            case ["calendars", var id, "events"] when calendars.FirstOrDefault(c => (string)c!["id"]! == id) is { } calendar:
+                var from = DateTimeOffset.Parse(request.Query("timeMin")).UtcDateTime;
+                var to = DateTimeOffset.Parse(request.Query("timeMax")).UtcDateTime;
+                var events = calendar["events"]!.AsArray()
+                    .Where(e => Overlaps(Time(e!["start"]!), Time(e!["end"]!), from, to))
+                    .OrderBy(e => Time(e!["start"]!))
+                    .Select(e => e!.DeepClone());
+                return (HttpStatusCode.OK, new JsonObject { ["kind"] = "calendar#events", ["items"] = new JsonArray(events.ToArray()) }.ToJsonString());
+            default:
+                return Error(HttpStatusCode.NotFound, 404, "Not Found");
+        }
+
+        static DateTime Time(JsonNode time) =>
+            time["dateTime"] is { } dateTime ? DateTimeOffset.Parse((string)dateTime!).UtcDateTime : DateTime.Parse((string)time["date"]!);
+    }
+
     /// <summary>An event is in a range when it overlaps it; one of no length when it starts in it.</summary>
     private static bool Overlaps(DateTime start, DateTime end, DateTime from, DateTime to) =>
         start < to && (end > from || start >= from);
 
-    private static (HttpStatusCode, string) Error(HttpStatusCode status, string code, string message) =>
+    private static (HttpStatusCode, string) Error(HttpStatusCode status, JsonNode code, string message) =>
         (status, new JsonObject { ["error"] = new JsonObject { ["code"] = code, ["message"] = message } }.ToJsonString());
 }

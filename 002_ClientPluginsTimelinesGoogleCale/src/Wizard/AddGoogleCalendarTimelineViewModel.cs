@@ -2,15 +2,15 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using Oblatix.ManicTime.Client.Main.Controls;
-using Oblatix.ManicTime.Client.Main.Views;
-using Oblatix.ManicTime.Client.Views;
-using Oblatix.ManicTime.Common;
-using Oblatix.ManicTime.Common.Core;
-using Oblatix.ManicTime.Common.Localization;
-using Oblatix.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Client.Main.Controls;
+using Finkit.ManicTime.Client.Main.Views;
+using Finkit.ManicTime.Client.Views;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Common.Core;
+using Finkit.ManicTime.Common.Localization;
+using Finkit.ManicTime.Plugins.Timelines;
 using Google.Apis.Auth.OAuth2;
-using Oblatix.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.Helpers;
 using System.Threading;
 
 namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
@@ -247,10 +247,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 }
 
                 timeline = (GoogleCalendarTimeline)this.timelineFactory.Create(
-                    Constants.SourceTypeName,
+                    GoogleCalendarLoaderPlugin.SourceTypeName,
                     FileDataSourceFactory.FileDataSourceTypeName);
                 timeline.SourceAddress = "";
-                timeline.SourceTypeName = Constants.SourceTypeName;
+                timeline.SourceTypeName = GoogleCalendarLoaderPlugin.SourceTypeName;
                 timeline.TimelineKey = timelineKeyMask;
             }
             else
