@@ -18,7 +18,7 @@ namespace Example;
 /// <summary>Does the host's part: builds the stand-in host and starts the plug-ins of the referenced parts.</summary>
 public class ExampleHost
 {
-    public static readonly string[] Parts = { "PluginsAcrobat", "BluebeamRevu", "Plugins", "ExchangeCalendar", "GoogleCalendar" };
+    public static readonly string[] Parts = { "PluginsAcrobat", "BluebeamRevu", "Plugins", "ExchangeCalendar", "GoogleCalendar", "OutlookCalendar" };
 
     public ServiceContainer Container { get; } = new();
     public TimelineTypeRegistry Timelines { get; } = new();
@@ -36,6 +36,7 @@ public class ExampleHost
         Container.RegisterInstance(Settings);
         Container.RegisterInstance(new TimelinesMessageClient());
         Container.RegisterInstance<IPE>(Container.Build<PE>());
+        Assembly.Load("OutlookStandIn"); // the Outlook stand-in, which MarshalEx finds by its ProgId
         Container.StartPlugins(Parts.Select(Assembly.Load), contentRoot ?? Path.Combine(AppContext.BaseDirectory, "Content"));
     }
 

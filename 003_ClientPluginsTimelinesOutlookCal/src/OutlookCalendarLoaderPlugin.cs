@@ -1,8 +1,6 @@
 using Finkit.ManicTime.Client;
 using Finkit.ManicTime.Client.ActivityTimelines;
 using Finkit.ManicTime.Client.Plugins;
-using Finkit.ManicTime.Client.Views.WizardBase;
-using Finkit.ManicTime.Common.Helpers;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;

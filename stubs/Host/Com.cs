@@ -16,7 +16,8 @@ namespace Finkit.ManicTime.Common.Win32.COM
                                       .Cast<ProgIdAttribute>().Any(p => p.Value == progId));
             if (type == null)
                 throw new COMException($"Operation unavailable: {progId} is not running.", MkEUnavailable);
-            return Activator.CreateInstance(type);
+            return Activator.CreateInstance(type, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance
+                                                  | System.Reflection.BindingFlags.DoNotWrapExceptions, null, null, null);
         }
     }
 }

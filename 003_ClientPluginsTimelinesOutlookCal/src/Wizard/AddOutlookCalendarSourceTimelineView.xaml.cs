@@ -1,9 +1,6 @@
 using System.Windows;
 using Finkit.ManicTime.Client.Main.Views;
-using Finkit.ManicTime.Client.Views.Export;
-using Finkit.ManicTime.Client.Views.TimelinePreview;
 using Finkit.ManicTime.Common;
-using Finkit.ManicTime.Common.Windows;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.Ioc;

@@ -239,8 +239,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 
                 if (this.State.EditedTimeline == null)
                 {
-                    timeline = (OutlookCalendarTimeline)this._timelineFactory.Create(typeof(OutlookCalendarTimeline).FullName, typeof(OutlookCalendarTimeline).FullName);
-                    timeline.SourceTypeName = typeof(OutlookCalendarTimeline).FullName;
+                    timeline = (OutlookCalendarTimeline)this._timelineFactory.Create(OutlookCalendarLoaderPlugin.TimelineTypeName, OutlookCalendarLoaderPlugin.SourceTypeName);
+                    timeline.SourceTypeName = OutlookCalendarLoaderPlugin.SourceTypeName;
                 }
                 else
                 {
