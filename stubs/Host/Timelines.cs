@@ -226,8 +226,6 @@ namespace Finkit.ManicTime.Plugins.Timelines
         public void RegisterTimelineEntityFactory<T>(string timelineTypeName, Func<T> factory) =>
             _entityFactories.Add((timelineTypeName, typeof(T), () => factory()));
 
-        public TimelineType GetTimelineType(string timelineTypeName) => _types[timelineTypeName];
-
         public Timeline Create(string timelineTypeName, string dataSourceTypeName)
         {
             if (!_factories.TryGetValue(timelineTypeName, out var factory))

@@ -97,7 +97,6 @@ public class AppointmentItem(AppointmentData data, DateTime start)
     public string Location => data.Location;
     public string Categories => data.Categories;
     public bool AllDayEvent => data.AllDayEvent;
-    public bool IsRecurring => data.Recurrence != null;
     public DateTime Start => start;
     public DateTime End => start + (data.End - data.Start);
 
