@@ -171,15 +171,30 @@ namespace Finkit.ManicTime.Common.Localization
 
 namespace Finkit.ManicTime.Common.Core
 {
-    public class DelegateCommand
+    public class DelegateCommand : System.Windows.Input.ICommand
     {
         private readonly Action _execute;
+        private bool _canExecute = true;
 
         public DelegateCommand(Action execute) => _execute = execute;
 
-        public bool CanExecute { get; set; } = true;
+        public event EventHandler CanExecuteChanged;
+
+        public bool CanExecute
+        {
+            get => _canExecute;
+            set
+            {
+                _canExecute = value;
+                CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
 
         public void Execute() => _execute();
+
+        bool System.Windows.Input.ICommand.CanExecute(object parameter) => CanExecute;
+
+        void System.Windows.Input.ICommand.Execute(object parameter) => Execute();
     }
 }
 
