@@ -1,5 +1,7 @@
 using ClientPlugins.Timelines.GoogleCalendar;
+using ClientPlugins.Timelines.GoogleCalendar.Wizard;
 using Example;
+using Finkit.ManicTime.Client.Views;
 using Finkit.ManicTime.Plugins.Activities;
 
 namespace Tests;
@@ -19,13 +21,14 @@ public class GoogleCalendarTests
     }
 
     /// <summary>A timeline whose key has a token file in the plug-in's content folder, as sign-in leaves it.</summary>
-    private GoogleCalendarTimeline Timeline(string[] calendars, string accessToken = "g-token", string issuedUtc = "2026-01-01T00:00:00Z")
+    private GoogleCalendarTimeline Timeline(string[] calendars, string accessToken = "g-token", string issuedUtc = "2026-01-01T00:00:00Z",
+        string refreshToken = "g-refresh")
     {
         var timeline = (GoogleCalendarTimeline)_host.Timelines.Create(GoogleCalendarLoaderPlugin.TimelineTypeName, "");
         timeline.TimelineKey = Guid.NewGuid().ToString();
         timeline.CalendarsToShow = calendars;
         File.WriteAllText(TokenFile(timeline.TimelineKey),
-            $$"""{"access_token":"{{accessToken}}","token_type":"Bearer","expires_in":3600,"refresh_token":"g-refresh","IssuedUtc":"{{issuedUtc}}"}""");
+            $$"""{"access_token":"{{accessToken}}","token_type":"Bearer","expires_in":3600,"refresh_token":"{{refreshToken}}","IssuedUtc":"{{issuedUtc}}"}""");
         return timeline;
     }
 
@@ -49,6 +52,7 @@ public class GoogleCalendarTests
             "05 10:00-05 11:00 Planning (Room 5) [Work ac725e]",
             "05 08:00-05 18:00 Trip [Home d06b64]",
         }, Lines(activities));
+        Assert.All(activities, a => Assert.Equal(a.Group.DisplayName, a.Group.DisplayKey));
         Assert.Contains("\"g-token\"", File.ReadAllText(TokenFile(timeline.TimelineKey)));
     }
 
@@ -86,5 +90,23 @@ public class GoogleCalendarTests
         Assert.Equal(new[] { "Work", "Home" }, Groups(Chosen));
         Assert.Equal(new[] { "Work", "Home", "Holidays" }, Groups(null));
         Assert.Empty(Groups(Array.Empty<string>()));
+    }
+
+    [Fact]
+    public void EditWizardShowsAFailedCalendarListAsItsErrorAndStillSetsTheSignInButton()
+    {
+        var wizard = _host.Container.GetInstance<AddGoogleCalendarTimelineViewModel>();
+        wizard.State = new TimelineEditorWizardState
+        {
+            EditedTimeline = Timeline(Chosen, accessToken: "g-old", issuedUtc: "2020-01-01T00:00:00Z", refreshToken: "g-revoked")
+        };
+        var loaded = new TaskCompletionSource();
+        wizard.AuthorizeCommand.CanExecuteChanged += (_, _) => loaded.TrySetResult();
+
+        wizard.OnViewLoaded(false);
+
+        Assert.True(loaded.Task.Wait(TimeSpan.FromSeconds(30)), "the view never finished loading");
+        Assert.IsType<Google.Apis.Auth.OAuth2.Responses.TokenResponseException>(wizard.Error);
+        Assert.False(wizard.AuthorizeCommand.CanExecute);
     }
 }

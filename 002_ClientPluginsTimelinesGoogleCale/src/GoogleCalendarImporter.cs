@@ -28,7 +28,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             return calendarGroups.SelectMany(a =>
             {
                 var group = createGroup();
-                group.DisplayKey = group.DisplayName;
+                group.DisplayKey = a.Title;
                 group.Color = a.Color;
                 group.DisplayName = a.Title;
                 group.SourceId = a.Id;

@@ -136,7 +136,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                     Translation.Current["Microsoft.Google.NewTimeline"] :
                     this.State.EditedTimeline.DisplayName;
 
-                await LoadCalendarList();
+                try
+                {
+                    await LoadCalendarList();
+                }
+                catch (Exception e)
+                {
+                    Error = e;
+                }
             }
 
             this.AuthorizeCommand.CanExecute = isNewTimeline;
@@ -146,6 +153,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
         {
             try
             {
+                this.Error = null;
                 this.IsRefreshing = true;
                 this.ShowCancelButton = true;
                 this.cancelSource = new CancellationTokenSource();
@@ -261,7 +269,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             timeline.DisplayName = string.IsNullOrEmpty(this.Title) ? Translation.Current["Bla.Calendar"] : this.Title;
             timeline.UpdateInterval = TimeSpan.FromMinutes(0);
 
-            var tempCalendarList = this.CalendarList.Where(cal => cal.IsChecked)
+            var tempCalendarList = (this.CalendarList ?? Array.Empty<GoogleCalendarListItem>()).Where(cal => cal.IsChecked)
                                     .ToArray();
             if (!tempCalendarList.Any())
             {
