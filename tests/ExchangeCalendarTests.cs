@@ -73,4 +73,19 @@ public class ExchangeCalendarTests
         var rejected = Assert.ThrowsAny<Exception>(() => _host.LoadDayView(Timeline("wrong-token"), March5, March5));
         Assert.StartsWith("Error getting calendar data from exchange server (Unauthorized):", rejected.GetBaseException().Message);
     }
+
+    [Fact]
+    public void TimelineWithUsernameAndPasswordTakesTheLegacyPathWithItsPassword()
+    {
+        var timeline = (ExchangeCalendarTimeline)Timeline(null);
+        timeline.Properties["Username"] = "ann@example.com";
+        timeline.Properties["Password"] = "sealed";
+        string decrypted = null;
+
+        var legacy = Assert.ThrowsAny<Exception>(() => ExchangeCalendarImporter.GetEvents(timeline, () => null, () => null,
+            March5, March6, null, password => decrypted = password, TimeSpan.Zero));
+
+        Assert.Equal("sealed", decrypted);
+        Assert.IsType<NotSupportedException>(legacy.GetBaseException()); // the legacy path's constants are hidden
+    }
 }

@@ -51,12 +51,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                                                                                           .Build();
 
                 msalPublicClient.UserTokenCache.SetBeforeAccess(OnBeforeAccess);
+                msalPublicClient.UserTokenCache.SetAfterAccess(OnAfterAccess);
                 IEnumerable<IAccount> accounts = await msalPublicClient.GetAccountsAsync().ConfigureAwait(false);
                 Task<AuthenticationResult> silentTokenTask = msalPublicClient
                     .AcquireTokenSilent(new[] { "https://graph.microsoft.com/.default" }, accounts.FirstOrDefault())
                     .ExecuteAsync();
 
-                msalPublicClient.UserTokenCache.SetAfterAccess(OnAfterAccess);
                 AuthenticationResult authResult = await silentTokenTask;
                 _globalCredentials.SetGlobalCredentials(authResult, _serializedTokenCache, SerializedTokenCacheFormat);
             }

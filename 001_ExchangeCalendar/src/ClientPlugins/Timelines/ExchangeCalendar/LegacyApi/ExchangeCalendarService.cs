@@ -20,7 +20,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
             // Create the client
             Uri url = new Uri(GetString(4650));
             EndpointAddress endPoint = new EndpointAddress(url);
-            ExchangeServicePortTypeClient service = new ExchangeServicePortTypeClient(binding, endPoint);
+            using ExchangeServicePortTypeClient service = new ExchangeServicePortTypeClient(binding, endPoint);
             service.ClientCredentials.UserName.UserName = username;
             service.ClientCredentials.UserName.Password = password;
 

@@ -9,5 +9,10 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
         /// Timeline property holding the Exchange username.
         /// </summary>
         public const string TimelinePropertyUsername = "Username";
+
+        /// <summary>
+        /// Timeline property holding the Exchange password, as stored (the importer decrypts it).
+        /// </summary>
+        public const string TimelinePropertyPassword = "Password";
     }
 }
