@@ -252,7 +252,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 
                 OutlookCalendarImporter.GetEvents(checkedCalendars, this.UseCategories,
                 () => _timelineEntityFactory.Create<Group>(timeline),
-                () => _timelineEntityFactory.Create<Activity>(timeline), Clock.Now().Date, Clock.Now().Date.AddDays(0).Date, _globalAppSettings.GetSnapshot(null, false).GetDayStartShift());
+                () => _timelineEntityFactory.Create<Activity>(timeline), Clock.Now().Date, Clock.Now().Date.AddDays(1).Date, _globalAppSettings.GetSnapshot(null, false).GetDayStartShift());
 
                 timeline.UseCategories = this.UseCategories;
                 timeline.OutlookCalendars = checkedCalendars;
