@@ -18,16 +18,16 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         private readonly ITimelineEntityFactory _timelineEntityFactory;
         private readonly Office365Credentials _credentials;
         private readonly Office365CalendarService _office365CalenderService;
-        private readonly IPE _iIpe;
+        private readonly IPE _ipe;
         private readonly GlobalAppSettings _globalAppSettings;
 
         public ExchangeCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials,
-            Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings)
+            Office365CalendarService office365CalenderService, IPE ipe, GlobalAppSettings globalAppSettings)
         {
             _timelineEntityFactory = timelineEntityFactory;
             _credentials = credentials;
             _office365CalenderService = office365CalenderService;
-            _iIpe = iIpe;
+            _ipe = ipe;
             _globalAppSettings = globalAppSettings;
         }
 
@@ -73,7 +73,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 }
                 else
                 {
-                    yield return _iIpe.Create((ActivityTimelineBase)timeline, activity.StartTime, activity.StartTime.AddSeconds(1),
+                    yield return _ipe.Create((ActivityTimelineBase)timeline, activity.StartTime, activity.StartTime.AddSeconds(1),
                         title: activity.DisplayName + " (Effective Past)",
                         stringValues: new []{("DataKey", activity.SourceId)});
                 }

@@ -32,12 +32,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             Func<Activity> getNewActivity, DateTime from, DateTime to, Office365CalendarService office365CalenderService,
             Func<string, string> decryptPassword, TimeSpan dayStartShift)
         {
-            if (timeline.Properties.TryGetValue(LegacyApiConstants.TimelinePropertyPassword, out object decryptedPassword)
+            if (timeline.Properties.TryGetValue(LegacyApiConstants.TimelinePropertyPassword, out object storedPassword)
                 && timeline.Properties.TryGetValue(LegacyApiConstants.TimelinePropertyUsername, out object username))
             {
                 IEnumerable<CalendarItemType> calendarItems = ExchangeCalendarService.GetCalendarItems(
                     (string)username,
-                    decryptPassword((string)decryptedPassword),
+                    decryptPassword((string)storedPassword),
                     from,
                     to);
 

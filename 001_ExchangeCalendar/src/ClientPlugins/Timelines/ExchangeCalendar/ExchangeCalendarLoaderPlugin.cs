@@ -54,7 +54,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             TimelineType timelineType = new TimelineType(
                 pluginContext.Spec,
                 ExchangeCalendarLoaderPluginConstants.TimelineTypeName,
-                () => _translator.GetTranslation("ManicTime.Plugin.ExchangeCalendar.Name"))
+                () => _translator.GetTranslation(Name))
                 .WithAllowMultipleInstances(true);
 
             timelineTypeRegistry.RegisterTimeline(timelineType);
@@ -81,7 +81,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             sourceTypeRegistry.RegisterSourceType(
                 new SourceType(
                     ExchangeCalendarLoaderPluginConstants.TimelineTypeName,
-                    () => _translator.GetTranslation("ManicTime.Plugin.ExchangeCalendar.Name"),
+                    () => _translator.GetTranslation(Name),
                     sortOrder: 5)
                     .WithHelpTopic(WebTopics.HelpAddExchangeTimeline)
                     .WithIcon32Path("pack://application:,,,/Office365Controller;component/Resources/Icons/Office365_32px.png")

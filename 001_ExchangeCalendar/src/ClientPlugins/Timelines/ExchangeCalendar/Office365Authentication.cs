@@ -53,11 +53,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 msalPublicClient.UserTokenCache.SetBeforeAccess(OnBeforeAccess);
                 msalPublicClient.UserTokenCache.SetAfterAccess(OnAfterAccess);
                 IEnumerable<IAccount> accounts = await msalPublicClient.GetAccountsAsync().ConfigureAwait(false);
-                Task<AuthenticationResult> silentTokenTask = msalPublicClient
+                AuthenticationResult authResult = await msalPublicClient
                     .AcquireTokenSilent(new[] { "https://graph.microsoft.com/.default" }, accounts.FirstOrDefault())
                     .ExecuteAsync();
-
-                AuthenticationResult authResult = await silentTokenTask;
                 _globalCredentials.SetGlobalCredentials(authResult, _serializedTokenCache, SerializedTokenCacheFormat);
             }
             catch (MsalUiRequiredException)

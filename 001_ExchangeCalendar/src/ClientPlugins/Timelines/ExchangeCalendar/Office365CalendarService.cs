@@ -51,9 +51,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
           throw new Exception(
             $"Error getting calendar data from exchange server ({result.StatusCode}): {json}");
         }
-        var j = JToken.Parse(json);
-        var j2 = j["value"];
-        calendarItems = JsonConvert.DeserializeObject<Office365CalendarItem[]>(j2.ToString(), JsonSettings.Default);
+        calendarItems = JsonConvert.DeserializeObject<Office365CalendarItem[]>(JToken.Parse(json)["value"].ToString(), JsonSettings.Default);
       }
 
       return calendarItems;

@@ -95,13 +95,13 @@ public partial class AddExchangeCalendarSourceTimelineViewModel : WizardModel<Ti
         }
     }
 
-    public AddExchangeCalendarSourceTimelineViewModel(ITimelineFactory timelineFactory, ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365Authentication authentication, Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings) {
+    public AddExchangeCalendarSourceTimelineViewModel(ITimelineFactory timelineFactory, ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365Authentication authentication, Office365CalendarService office365CalenderService, IPE ipe, GlobalAppSettings globalAppSettings) {
         this._timelineFactory = timelineFactory;
         this._credentials = credentials;
         this._timelineEntityFactory = timelineEntityFactory;
         this._authentication = authentication;
         this._office365CalenderService = office365CalenderService;
-        this._ipe = iIpe;
+        this._ipe = ipe;
         this._globalAppSettings = globalAppSettings;
         
         this.Name = Translation.Current["Office365Integration.Calendar.Name"];
@@ -110,7 +110,7 @@ public partial class AddExchangeCalendarSourceTimelineViewModel : WizardModel<Ti
         this.HelpTopic = WebTopics.HelpAddExchangeTimeline;
         
         this.IsAuthSuccess = false;
-        this.TestConnectionCommand = new DelegateCommand((() => this.TestConnection())) { 
+        this.TestConnectionCommand = new DelegateCommand(() => this.TestConnection()) { 
             CanExecute = true
         };
     }
@@ -141,7 +141,7 @@ public partial class AddExchangeCalendarSourceTimelineViewModel : WizardModel<Ti
             this.ConnectionStatusVisible = false;
             
             await this._authentication.RefreshTokenSilentlyAsync(!this._forceModalAuth).ConfigureAwait(false);
-            var items = await this._office365CalenderService.GetCalendarItems(Clock.Now().Date, Clock.Now().Date);
+            await this._office365CalenderService.GetCalendarItems(Clock.Now().Date, Clock.Now().Date);
             
             this.IsAuthSuccess = true;   
         }
@@ -178,7 +178,7 @@ public partial class AddExchangeCalendarSourceTimelineViewModel : WizardModel<Ti
     private bool Validate() {
         return Application.Current.Dispatcher.Invoke(() =>
         {
-            if (string.IsNullOrEmpty(this.UpdateInterval) || !int.TryParse(this.UpdateInterval, out int updateInterval))
+            if (string.IsNullOrEmpty(this.UpdateInterval) || !int.TryParse(this.UpdateInterval, out _))
             {
                 this.UpdateInterval = "60";
             }
