@@ -32,8 +32,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 			DayStartShift dayStartShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
 			for (int i = endDate; i >= startDate; i--)
 			{
-				Activity[] array = _googleCalendarImporter.GetEvents(((GoogleCalendarTimeline)timeline).TimelineKey, () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline), ((GoogleCalendarTimeline)timeline).CalendarsToShow, WindowsDayStartShiftHelper.AsStartDateTime(i, dayStartShift), WindowsDayStartShiftHelper.AsStartDateTime(i + 1, dayStartShift));
-				foreach (Activity item in array.OrderByDescending((Activity a) => a.EndTime))
+				Activity[] activities = _googleCalendarImporter.GetEvents(((GoogleCalendarTimeline)timeline).TimelineKey, () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline), ((GoogleCalendarTimeline)timeline).CalendarsToShow, WindowsDayStartShiftHelper.AsStartDateTime(i, dayStartShift), WindowsDayStartShiftHelper.AsStartDateTime(i + 1, dayStartShift));
+				foreach (Activity item in activities.OrderByDescending(a => a.EndTime))
 				{
 					yield return item;
 				}

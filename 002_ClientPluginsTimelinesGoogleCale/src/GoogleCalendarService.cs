@@ -78,10 +78,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 string[] scopes = { CalendarService.Scope.CalendarReadonly };
                 // Uses the stored token for this timeline key if one exists, and otherwise asks
                 // the user to sign in and consent in the browser.
-                UserCredential credentials = await GoogleWebAuthorizationBroker
+                return await GoogleWebAuthorizationBroker
                     .AuthorizeAsync(clientSecrets, scopes, timelineKey, cancellationToken, _datastore)
                     .ConfigureAwait(false);
-                return credentials;
             }
             catch (ArgumentException)
             {

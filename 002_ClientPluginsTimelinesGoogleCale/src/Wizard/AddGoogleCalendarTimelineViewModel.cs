@@ -111,7 +111,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             this.Error == null;
 
         private UserCredential credential;
-        private readonly string timelineKeyMask = Guid.NewGuid().ToString();
+        private readonly string newTimelineKey = Guid.NewGuid().ToString();
         private CancellationTokenSource cancelSource;
 
         public AddGoogleCalendarTimelineViewModel(ITimelineFactory timelineFactory,
@@ -194,7 +194,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             {
                 // We are creating a new timeline, so list all available
                 // calendars.
-                this.CalendarList = await this.googleCalendarService.GetCalendarList(this.timelineKeyMask);
+                this.CalendarList = await this.googleCalendarService.GetCalendarList(this.newTimelineKey);
             }
             else
             {
@@ -230,7 +230,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
         private async Task<bool> GetConnectionStatus(CancellationToken c)
         {
-            this.credential = (await googleCalendarService.GetCredentialsAsync(this.timelineKeyMask, c));
+            this.credential = await googleCalendarService.GetCredentialsAsync(this.newTimelineKey, c);
 
             return this.credential != null;
         }
@@ -259,7 +259,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                     FileDataSourceFactory.FileDataSourceTypeName);
                 timeline.SourceAddress = "";
                 timeline.SourceTypeName = GoogleCalendarLoaderPlugin.SourceTypeName;
-                timeline.TimelineKey = timelineKeyMask;
+                timeline.TimelineKey = newTimelineKey;
             }
             else
             {
@@ -267,18 +267,18 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             }
 
             timeline.DisplayName = string.IsNullOrEmpty(this.Title) ? Translation.Current["Bla.Calendar"] : this.Title;
-            timeline.UpdateInterval = TimeSpan.FromMinutes(0);
+            timeline.UpdateInterval = TimeSpan.Zero;
 
-            var tempCalendarList = (this.CalendarList ?? Array.Empty<GoogleCalendarListItem>()).Where(cal => cal.IsChecked)
+            var checkedCalendars = (this.CalendarList ?? Array.Empty<GoogleCalendarListItem>()).Where(cal => cal.IsChecked)
                                     .ToArray();
-            if (!tempCalendarList.Any())
+            if (!checkedCalendars.Any())
             {
                 this.Error = new ArgumentException("Please select one or more calendars.");
                 ConnectionStatusVisible = true;
                 return false;
             }
             
-            timeline.CalendarsToShow = tempCalendarList
+            timeline.CalendarsToShow = checkedCalendars
                                     .Select(cal => cal.Id)
                                     .ToArray();
             if (this.State.EditedTimeline == null)
