@@ -25,7 +25,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
         public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, bool matchAdditionalData)
         {
-            var localDayEndShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
+            var dayStartShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
             for (var day = endDate; day >= startDate; day--)
             {
                 foreach (var activity in OutlookCalendarImporter.GetEvents(
@@ -33,9 +33,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     ((OutlookCalendarTimeline) timeline).UseCategories,
                     () => _timelineEntityFactory.Create<Group>(timeline),
                     () => _timelineEntityFactory.Create<Activity>(timeline),
-                    day.AsStartDateTime(localDayEndShift),
-                    (day + 1).AsStartDateTime(localDayEndShift),
-                    localDayEndShift)
+                    day.AsStartDateTime(dayStartShift),
+                    (day + 1).AsStartDateTime(dayStartShift),
+                    dayStartShift)
                     .OrderByDescending(a => a.EndTime))
                 {
                     yield return activity;

@@ -18,7 +18,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
     {
         private readonly ITranslator translator;
 
-        const string TranslationCookie = "ManicTime.Plugin.OutlookCalendar.Name";
+        const string PluginNameKey = "ManicTime.Plugin.OutlookCalendar.Name";
         public const string SourceTypeName = "ManicTime/OutlookCalendar";
         public const string TimelineTypeName = "ManicTime/OutlookCalendar";
 
@@ -27,11 +27,11 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             ISourceTypeRegistry sourceTypeRegistry, IObjectBuilder objectBuilder, PluginContext pluginContext)
         {
             this.translator = translator;
-            var timelineType = new TimelineType(pluginContext.Spec, TimelineTypeName, () => this.translator.GetTranslation(TranslationCookie)).WithAllowMultipleInstances(true);
+            var timelineType = new TimelineType(pluginContext.Spec, TimelineTypeName, () => this.translator.GetTranslation(PluginNameKey)).WithAllowMultipleInstances(true);
             timelineTypeRegistry.RegisterTimeline(timelineType);
             timelineTypeRegistry.RegisterTimelineFactory(TimelineTypeName, () => new OutlookCalendarTimeline(
                 timelineType, 
-                translator.GetTranslation(TranslationCookie), 
+                translator.GetTranslation(PluginNameKey), 
                 translator.GetTranslation("ManicTime.Plugin.OutlookCalendar.Description"), 
                 t => t.TimelineType.GetDefaultDisplayName()));
             timelineTypeRegistry
@@ -39,7 +39,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
             var dayViewLoader = objectBuilder.Build<OutlookCalendarDayViewLoader>();
             sourceTypeRegistry
-                .RegisterSourceType(new SourceType(TimelineTypeName, () => this.translator.GetTranslation(TranslationCookie))
+                .RegisterSourceType(new SourceType(TimelineTypeName, () => this.translator.GetTranslation(PluginNameKey))
                     .WithHelpTopic(WebTopics.HelpAddOutlookTimeline)
                     .WithIcon32Path("Timelines/OutlookCalendar/En/Icon32/timeline_source_type.png")
                     .WithGetDescription(() => translator.GetTranslation("ManicTime.Plugin.OutlookCalendar.Description")))

@@ -150,14 +150,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             if (!isReloaded)
             {
                 base.OnViewLoaded(isReloaded);
-                var allOutlookCalendarFolders = OutlookCalendarImporter.GetAllCalendarFolders();
-
-                var newOutlookCalendars = allOutlookCalendarFolders.Select(a => new OutlookCalendarModelItem
+                this.OutlookCalendars = OutlookCalendarImporter.GetAllCalendarFolders().Select(a => new OutlookCalendarModelItem
                 {
                     OutlookCalendarFolder = a
                 }).ToList();
-
-                this.OutlookCalendars = newOutlookCalendars;
 
                 if (this.OutlookCalendars?.Count() == 1)
                 {
@@ -187,7 +183,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 {
                     this.UpdateInterval = "180";
                 }
-                else if (!int.TryParse(this.UpdateInterval, out var result))
+                else if (!int.TryParse(this.UpdateInterval, out _))
                 {
                     this.UpdateInterval = "180";
                 }
@@ -209,7 +205,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 return ColorHelper.RgbValuesToColor(255, 165, 0);
             }
 
-            var existingCalendar = ((OutlookCalendarTimeline)(this.State.EditedTimeline)).OutlookCalendars.SingleOrDefault(calendar => calendar.OutlookCalendarId == calendarId);
+            var existingCalendar = ((OutlookCalendarTimeline)this.State.EditedTimeline).OutlookCalendars.SingleOrDefault(calendar => calendar.OutlookCalendarId == calendarId);
 
             if (existingCalendar == null)
             {
@@ -252,7 +248,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 
                 OutlookCalendarImporter.GetEvents(checkedCalendars, this.UseCategories,
                 () => _timelineEntityFactory.Create<Group>(timeline),
-                () => _timelineEntityFactory.Create<Activity>(timeline), Clock.Now().Date, Clock.Now().Date.AddDays(1).Date, _globalAppSettings.GetSnapshot(null, false).GetDayStartShift());
+                () => _timelineEntityFactory.Create<Activity>(timeline), Clock.Now().Date, Clock.Now().Date.AddDays(1), _globalAppSettings.GetSnapshot(null, false).GetDayStartShift());
 
                 timeline.UseCategories = this.UseCategories;
                 timeline.OutlookCalendars = checkedCalendars;
