@@ -34,7 +34,7 @@ public class BluebeamRevuRetriever : DocumentRetreiverBase
             if (_documentsBySession.GetValueOrDefault(application.ProductMajorPart.Value)?.GetValueOrDefault(windowTitle.TrimEnd('*')) is { } result)
                 return CreateDocumentInfo(result);
 
-            ApplicationLog.WriteInfo("" + windowTitle + "", Array.Empty<object?>());
+            ApplicationLog.WriteInfo(windowTitle, Array.Empty<object?>());
             return null;
         }
         catch (Exception exception)
@@ -92,12 +92,12 @@ public class BluebeamRevuRetriever : DocumentRetreiverBase
         }
         else if (_documentsBySession.GetValueOrDefault(major) == null || sessionFile.LastWriteTimeUtc != _lastWriteTimesBySession.GetValueOrDefault(major)) // filesystem event within recently opened documents
         {
-            _documentsBySession[major] = ParseDocuments(sessionFile).Select(document => new { First = Path.GetFileNameWithoutExtension(document.FileName), Second = document })
-                                                                    .GroupBy(pair => pair.First)
-                                                                    .Select(grouping => grouping.OrderByDescending(pair => pair.Second.LastWriteTimeUtc)
+            _documentsBySession[major] = ParseDocuments(sessionFile).Select(document => new { Name = Path.GetFileNameWithoutExtension(document.FileName), Document = document })
+                                                                    .GroupBy(pair => pair.Name)
+                                                                    .Select(grouping => grouping.OrderByDescending(pair => pair.Document.LastWriteTimeUtc)
                                                                                                 .First())
-                                                                    .ToReadOnlyDictionary(pair => pair.First,
-                                                                                          pair => pair.Second);
+                                                                    .ToReadOnlyDictionary(pair => pair.Name,
+                                                                                          pair => pair.Document);
         }
         else return; // parsed documents already up to date
 
@@ -131,9 +131,9 @@ public class BluebeamRevuRetriever : DocumentRetreiverBase
     private string GetSessionFile(int major) // depends on version
     {
         var directory = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-        var folder1 = $"Bluebeam Software\\Bluebeam Revu\\{major}";
-        var folder2 = "RecentSessions";
-        return Path.Combine(Path.Combine(directory, folder1), folder2);
+        var versionFolder = $"Bluebeam Software\\Bluebeam Revu\\{major}";
+        var sessionFileName = "RecentSessions";
+        return Path.Combine(Path.Combine(directory, versionFolder), sessionFileName);
     }
 
     private readonly Dictionary<int, DateTime> _lastWriteTimesBySession = new();
